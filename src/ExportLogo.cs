@@ -1,0 +1,56 @@
+using System;
+using System.Collections;
+using System.DirectoryServices;
+using Oracle.DataAccess.Client;
+using Oracle.DataAccess.Types;
+using System.Drawing;
+
+namespace PhotoADSync
+{
+    class ExportLogo
+    {
+        private static NLog.Logger myLogger = NLog.LogManager.GetCurrentClassLogger();
+        Datenbank db;
+        public Datenbank DB { get => db; set => db = value; }
+
+        public ExportLogo(Datenbank db)
+        {
+            this.DB = db;
+        }
+
+        public ArrayList DbtoLogoList()
+        {        
+            String dbContent = Properties.Settings.Default.Logo;
+            Logo log = new Logo();
+            ArrayList list = new ArrayList();
+            try
+            {
+                OracleCommand oraCmd = new OracleCommand(dbContent, DB.OraVerbindung);
+                // -1 fetches LONG and LONG RAW columns in full, so the photo is not cut off at the
+                // default fetch size.
+                oraCmd.InitialLONGFetchSize = -1;
+                OracleDataReader oraDataReader = oraCmd.ExecuteReader();
+
+                while (oraDataReader.Read())
+                {
+                    // Column order is fixed: 0 ID, 1 mail, 2 photo; a NULL in the first two
+                    // columns throws and ends the read.
+                    String OID = oraDataReader.GetString(0);
+                    String Mail = oraDataReader.GetString(1);
+                    OracleBinary oBin = oraDataReader.GetOracleBinary(2);
+                    Image img = null;
+                    log = new Logo(OID, Mail, oBin, img);
+                    list.Add(log);
+                }
+                oraDataReader.Close();
+                oraDataReader.Dispose();
+            }
+            catch (Exception e)
+            {
+                myLogger.FatalException("Hinzufügen des Logos nicht möglich.", e);
+            }
+            // On error the rows read so far are still returned, possibly an empty list.
+            return list;
+        }     
+    }
+}

@@ -1,0 +1,94 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using Oracle.DataAccess.Client;
+using Oracle.DataAccess.Types;
+
+namespace PhotoADSync
+{
+    class Logo
+    {
+        string oid;
+        string mailadresse;
+        Oracle.DataAccess.Types.OracleBinary dblogo;
+        Image adlogo;
+
+        public string OID { get => oid; set => oid = value; }
+        public string Mailadresse { get => mailadresse; set => mailadresse = value; }
+        public OracleBinary DBLogo { get => dblogo; set => dblogo = value; }
+        public Image ADLogo { get => adlogo; set => adlogo = value; }
+
+        private static NLog.Logger myLogger = NLog.LogManager.GetCurrentClassLogger();
+
+        public Logo() { }
+        public Logo(string id, String email, Oracle.DataAccess.Types.OracleBinary dbLogo, Image adLogo)
+        {
+            OID = id;
+            Mailadresse = email;
+            DBLogo = dbLogo;
+            ADLogo = adLogo;        
+        }
+
+        /// <summary>
+        /// GetThumbnailImage requires an abort callback; it is never invoked, so returning true has
+        /// no effect.
+        /// </summary>
+        private bool ThumbnailCallback()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Returns null on unreadable bytes; the stream is disposed once the image is built.
+        /// </summary>
+        public Image ByteArrayToImage(byte[] byteArrayIn)
+        {
+            try
+            {
+                MemoryStream ms = new MemoryStream(byteArrayIn);
+                using (ms)
+                {
+                    ms.Position = 0;
+                    Image returnImage = Image.FromStream(ms);
+                    return returnImage;
+                }
+            }
+            catch(Exception e)
+            {
+                myLogger.FatalException("Image konnte nicht erstellt werden.", e);
+                return null;
+            }
+        }
+
+        public bool LogoSaveAsThumbnail(ArrayList list)
+        {
+            try
+            {
+                foreach (Logo lg in list)
+                {
+                    // A null image from ByteArrayToImage makes GetThumbnailImage throw, so one bad
+                    // photo fails the whole list.
+                    var img = ByteArrayToImage(lg.DBLogo.Value);
+                    using (img)
+                    {
+                        Image.GetThumbnailImageAbort callback = new
+                                    Image.GetThumbnailImageAbort(ThumbnailCallback);
+                        // Width and height 0 let GDI+ choose the size, the embedded thumbnail if
+                        // the image has one, otherwise a default-sized one.
+                        var logo = img.GetThumbnailImage(0, 0, callback, IntPtr.Zero);
+                        // The thumbnail outlives the using block because it is a separate image
+                        // from the disposed source.
+                        lg.ADLogo = logo;
+                    }               
+                }              
+                return true;
+            }
+            catch (Exception e)
+            {
+                myLogger.FatalException("Logo konnte nicht gespeichert werden", e);
+                return false;
+            }
+        }
+    }
+}
