@@ -74,9 +74,9 @@ namespace PhotoADSync
                     {
                         Image.GetThumbnailImageAbort callback = new
                                     Image.GetThumbnailImageAbort(ThumbnailCallback);
-                        // Width and height 0 let GDI+ choose the size, the embedded thumbnail if
-                        // the image has one, otherwise a default-sized one.
-                        var logo = img.GetThumbnailImage(0, 0, callback, IntPtr.Zero);
+                        // 120 x 120, the size GDI+ and libgdiplus take when both are 0 (Mono's
+                        // System.Drawing rejects 0 as an invalid thumbnail size).
+                        var logo = img.GetThumbnailImage(120, 120, callback, IntPtr.Zero);
                         // The thumbnail outlives the using block because it is a separate image
                         // from the disposed source.
                         lg.ADLogo = logo;
