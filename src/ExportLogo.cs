@@ -38,6 +38,9 @@ namespace PhotoADSync
                     String OID = oraDataReader.GetString(0);
                     String Mail = oraDataReader.GetString(1);
                     OracleBinary oBin = oraDataReader.GetOracleBinary(2);
+                    // A row without a photo has nothing to write and is left out.
+                    if (oBin.IsNull)
+                        continue;
                     Image img = null;
                     log = new Logo(OID, Mail, oBin, img);
                     list.Add(log);

@@ -41,6 +41,7 @@ namespace PhotoADSync
 
         /// <summary>
         /// Returns null on unreadable bytes; the stream is disposed once the image is built.
+        /// The image read from the stream needs it as long as it lives, so a copy is returned.
         /// </summary>
         public Image ByteArrayToImage(byte[] byteArrayIn)
         {
@@ -50,8 +51,11 @@ namespace PhotoADSync
                 using (ms)
                 {
                     ms.Position = 0;
-                    Image returnImage = Image.FromStream(ms);
-                    return returnImage;
+                    using (Image streamImage = Image.FromStream(ms))
+                    {
+                        Image returnImage = new Bitmap(streamImage);
+                        return returnImage;
+                    }
                 }
             }
             catch(Exception e)

@@ -35,17 +35,18 @@ namespace PhotoADSync
                         // NUL in it are taken literally by the LDAP filter instead of changing it.
                         searcher.Filter = "(&(objectClass=User)(mail=" + EscapeLdapFilter(lg.Mailadresse) + "))";
 
-                        foreach (System.DirectoryServices.SearchResult Sresult in searcher.FindAll())
+                        using (root)
+                        using (searcher)
+                        using (System.DirectoryServices.SearchResultCollection results = searcher.FindAll())
+                        foreach (System.DirectoryServices.SearchResult Sresult in results)
                         {
 							DirectoryEntry entryToAddPhotoTo = Sresult.GetDirectoryEntry();
 							entryToAddPhotoTo.Username = "EXAMPLE\\photo-sync-user";
 							entryToAddPhotoTo.Password = "<PASSWORD>";
 
-							System.Drawing.ImageConverter Iconverter = new System.Drawing.ImageConverter();
-							// The photo is re-encoded from the database bytes for every directory
-							// hit, not taken from ADLogo, so the stored value is the full picture
-							// rather than the thumbnail.
-							System.Drawing.Image im = (System.Drawing.Image)Iconverter.ConvertFrom(lg.DBLogo.Value);
+							// The thumbnail made by LogoSaveAsThumbnail is re-encoded for every
+							// directory hit and stored.
+							System.Drawing.Image im = lg.ADLogo;
 							System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(im);
 							byte[] b = new byte[1];
 							b = (byte[])converter.ConvertTo(bmp, b.GetType());

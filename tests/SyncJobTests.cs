@@ -13,7 +13,7 @@ namespace PhotoADSync.Tests
         static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PhotoADSync.exe");
         const string Server = "-x -H ldap://127.0.0.1:3890 ";
         const string Admin = Server + "-D CN=admin,DC=example,DC=com -w admin ";
-        static readonly string[] Users = { "t-sync-new,OU=Verwaltung", "t-sync-new,OU=Schulen", "t-sync-diff,OU=Verwaltung", "t-sync-equal,OU=Schulen", "t-sync-star,OU=Verwaltung" };
+        static readonly string[] Users = { "t-sync-new,OU=Verwaltung", "t-sync-new,OU=Schulen", "t-sync-diff,OU=Verwaltung", "t-sync-star,OU=Verwaltung" };
 
         public SyncJobTests() => Dispose();
 
@@ -26,24 +26,24 @@ namespace PhotoADSync.Tests
         [Fact]
         public void DebugRunWritesEachPhotoIntoTheUsersOfItsMailInBothPaths()
         {
-            byte[] blue = Database.Png(Color.Blue), green = Database.Png(Color.Green);
             Database.Sql("INSERT INTO LOGOS VALUES ('t-sync-1', 't-sync-new@test', $1), ('t-sync-2', 't-sync-diff@test', $1), " +
-                "('t-sync-3', 't-sync-equal@test', $2), ('t-sync-4', 't-sync-*', $1)", blue, green);
+                "('t-sync-3', 't-sync-none@test', NULL), ('t-sync-4', 't-sync-*', $1)", Database.Png(Color.Blue));
             AddUser(Users[0], "t-sync-new@test");
             AddUser(Users[1], "t-sync-new@test");
             AddUser(Users[2], "t-sync-diff@test", Database.Png(Color.Red));
-            AddUser(Users[3], "t-sync-equal@test", green);
-            AddUser(Users[4], "t-sync-star@test");
-            string equalCsn = Attribute(Users[3], "entryCSN");
+            AddUser(Users[3], "t-sync-star@test");
 
-            string output = Run("mono", Exe + " debug", "\n");
+            Run("mono", Exe + " debug", "\n");
 
             Assert.Equal(Color.Blue.ToArgb(), PhotoColor(Users[0]));
             Assert.Equal(Color.Blue.ToArgb(), PhotoColor(Users[1]));
             Assert.Equal(Color.Blue.ToArgb(), PhotoColor(Users[2]));
-            Assert.Equal(equalCsn, Attribute(Users[3], "entryCSN"));
-            Assert.Contains("t-sync-equal@test: Foto bereits vorhanden.", output);
-            Assert.Null(PhotoColor(Users[4]));
+            Assert.Null(PhotoColor(Users[3]));
+
+            // The thumbnail is stored, and a second run finds it equal.
+            string csn = Attribute(Users[0], "entryCSN");
+            Assert.Contains("t-sync-new@test: Foto bereits vorhanden.", Run("mono", Exe + " debug", "\n"));
+            Assert.Equal(csn, Attribute(Users[0], "entryCSN"));
         }
 
         [Fact]
@@ -86,13 +86,14 @@ namespace PhotoADSync.Tests
             return line?.Substring(line.IndexOf(' ') + 1);
         }
 
+        // The colour in the middle of a 120 x 120 photo.
         static int? PhotoColor(string user)
         {
             string photo = Attribute(user, "thumbnailPhoto");
             if (photo == null)
                 return null;
             using (var bitmap = new Bitmap(new MemoryStream(Convert.FromBase64String(photo))))
-                return bitmap.GetPixel(0, 0).ToArgb();
+                return bitmap.Size == new Size(120, 120) ? bitmap.GetPixel(60, 60).ToArgb() : 0;
         }
 
         // Runs a program with the given standard input and answers what it printed.

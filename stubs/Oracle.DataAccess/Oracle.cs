@@ -67,7 +67,7 @@ namespace Oracle.DataAccess.Client
 
         public bool Read() => reader.Read();
         public string GetString(int i) => reader.GetString(i);
-        public Types.OracleBinary GetOracleBinary(int i) => new Types.OracleBinary((byte[])reader.GetValue(i));
+        public Types.OracleBinary GetOracleBinary(int i) => reader.IsDBNull(i) ? default : new Types.OracleBinary((byte[])reader.GetValue(i));
         public void Close() => reader.Close();
         public void Dispose() => reader.Dispose();
     }
@@ -77,8 +77,12 @@ namespace Oracle.DataAccess.Types
 {
     public struct OracleBinary
     {
-        public OracleBinary(byte[] value) { Value = value; }
+        readonly byte[] value;
 
-        public byte[] Value { get; }
+        public OracleBinary(byte[] value) { this.value = value; }
+
+        // A NULL column has no value to read.
+        public bool IsNull => value == null;
+        public byte[] Value => value ?? throw new InvalidOperationException("The value is NULL.");
     }
 }

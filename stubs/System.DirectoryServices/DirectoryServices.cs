@@ -7,7 +7,7 @@ using Novell.Directory.Ldap;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         readonly string server;
         PropertyCollection properties;
@@ -76,6 +76,9 @@ namespace System.DirectoryServices
             properties = null;
         }
 
+        // Nothing is held for one entry: the connections stay open until the program ends.
+        public void Dispose() { }
+
         internal DirectoryEntry Child(string dn) => new DirectoryEntry("LDAP://" + server + "/" + dn) { Username = Username, Password = Password };
     }
 
@@ -106,7 +109,7 @@ namespace System.DirectoryServices
         public new void Insert(int index, object value) { base.Insert(index, value); Changed = true; }
     }
 
-    public class DirectorySearcher
+    public class DirectorySearcher : IDisposable
     {
         readonly DirectoryEntry searchRoot;
 
@@ -115,14 +118,21 @@ namespace System.DirectoryServices
         public string Filter { get; set; }
 
         // The whole subtree under the entry, searched by the server with the filter as it stands.
-        public List<SearchResult> FindAll()
+        public SearchResultCollection FindAll()
         {
-            var found = new List<SearchResult>();
+            var found = new SearchResultCollection();
             var results = searchRoot.Connect().Search(searchRoot.Dn, LdapConnection.SCOPE_SUB, Filter, new[] { "1.1" }, false);
             while (results.hasMore())
                 found.Add(new SearchResult(searchRoot.Child(results.next().DN)));
             return found;
         }
+
+        public void Dispose() { }
+    }
+
+    public class SearchResultCollection : List<SearchResult>, IDisposable
+    {
+        public void Dispose() { }
     }
 
     public class SearchResult
