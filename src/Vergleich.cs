@@ -29,16 +29,16 @@ namespace PhotoADSync
                     myLogger.Info((e + 1) + ". Durchlauf in: " + Properties.Settings.Default.LDAParray[e]);
                     foreach (Logo lg in list)
                     {
-                        System.DirectoryServices.DirectoryEntry root = new System.DirectoryServices.DirectoryEntry(Properties.Settings.Default.LDAParray[e]);
-                        System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(root);
+                        DirectoryEntry root = new DirectoryEntry(Properties.Settings.Default.LDAParray[e]);
+                        DirectorySearcher searcher = new DirectorySearcher(root);
                         // The mail address is escaped so that backslash, asterisk, parentheses and
                         // NUL in it are taken literally by the LDAP filter instead of changing it.
                         searcher.Filter = "(&(objectClass=User)(mail=" + EscapeLdapFilter(lg.Mailadresse) + "))";
 
                         using (root)
                         using (searcher)
-                        using (System.DirectoryServices.SearchResultCollection results = searcher.FindAll())
-                        foreach (System.DirectoryServices.SearchResult Sresult in results)
+                        using (SearchResultCollection results = searcher.FindAll())
+                        foreach (SearchResult Sresult in results)
                         {
 							DirectoryEntry entryToAddPhotoTo = Sresult.GetDirectoryEntry();
 							entryToAddPhotoTo.Username = "EXAMPLE\\photo-sync-user";
@@ -46,15 +46,15 @@ namespace PhotoADSync
 
 							// The thumbnail made by LogoSaveAsThumbnail is re-encoded for every
 							// directory hit and stored.
-							System.Drawing.Image im = lg.ADLogo;
-							System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(im);
+							Image im = lg.ADLogo;
+							Bitmap bmp = new Bitmap(im);
 							byte[] b = new byte[1];
 							b = (byte[])converter.ConvertTo(bmp, b.GetType());
 
 							if (entryToAddPhotoTo.Properties.Contains("thumbnailPhoto"))
                             {
                                 s = new MemoryStream((entryToAddPhotoTo.Properties["thumbnailPhoto"][0]) as byte[]);
-								System.Drawing.Bitmap bmpAlt = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(s);
+								Bitmap bmpAlt = (Bitmap)Image.FromStream(s);
 
 								// Only a differing picture is written, which avoids a
 								// CommitChanges when the stored photo already matches.
@@ -117,7 +117,7 @@ namespace PhotoADSync
             de.CommitChanges();
         }
 
-		private bool AreBitmapEqual(System.Drawing.Bitmap pictureOne, System.Drawing.Bitmap pictureTwo)
+		private bool AreBitmapEqual(Bitmap pictureOne, Bitmap pictureTwo)
 		{
 			//If Both Objects are the Same Then there is no need to go any further
 			if (ReferenceEquals(pictureOne, pictureTwo))
