@@ -46,10 +46,8 @@ namespace PhotoADSync
 
 							// The thumbnail made by LogoSaveAsThumbnail is re-encoded for every
 							// directory hit and stored.
-							Image im = lg.ADLogo;
-							Bitmap bmp = new Bitmap(im);
-							byte[] b = new byte[1];
-							b = (byte[])converter.ConvertTo(bmp, b.GetType());
+							Bitmap bmp = new Bitmap(lg.ADLogo);
+							byte[] b = (byte[])converter.ConvertTo(bmp, typeof(byte[]));
 
 							if (entryToAddPhotoTo.Properties.Contains("thumbnailPhoto"))
                             {
@@ -139,17 +137,13 @@ namespace PhotoADSync
 			// as equal pictures.
 			try
 			{
-				byte[] bmp1 = new byte[1];
-				byte[] bmp2 = new byte[1];
+				byte[] bmp1 = (byte[])converter.ConvertTo(pictureOne, typeof(byte[]));
+				byte[] bmp2 = (byte[])converter.ConvertTo(pictureTwo, typeof(byte[]));
 
-				bmp1 = (byte[])converter.ConvertTo(pictureOne, bmp1.GetType());
-				bmp2 = (byte[])converter.ConvertTo(pictureTwo, bmp2.GetType());
+				var sha256 = new SHA256Managed();
 
-				var hashOne = new SHA256Managed();
-				var hashTwo = new SHA256Managed();
-
-				byte[] one = hashOne.ComputeHash(bmp1);
-				byte[] two = hashTwo.ComputeHash(bmp2);
+				byte[] one = sha256.ComputeHash(bmp1);
+				byte[] two = sha256.ComputeHash(bmp2);
 
 				//Compare each byte
 				for (var x = 0; x < one.Length && x < two.Length; x++)
