@@ -11,7 +11,7 @@ namespace PhotoADSync
     {
         string oid;
         string mailadresse;
-        Oracle.DataAccess.Types.OracleBinary dblogo;
+        OracleBinary dblogo;
         Image adlogo;
 
         public string OID { get => oid; set => oid = value; }
@@ -22,7 +22,7 @@ namespace PhotoADSync
         private static NLog.Logger myLogger = NLog.LogManager.GetCurrentClassLogger();
 
         public Logo() { }
-        public Logo(string id, String email, Oracle.DataAccess.Types.OracleBinary dbLogo, Image adLogo)
+        public Logo(string id, String email, OracleBinary dbLogo, Image adLogo)
         {
             OID = id;
             Mailadresse = email;
@@ -53,8 +53,7 @@ namespace PhotoADSync
                     ms.Position = 0;
                     using (Image streamImage = Image.FromStream(ms))
                     {
-                        Image returnImage = new Bitmap(streamImage);
-                        return returnImage;
+                        return new Bitmap(streamImage);
                     }
                 }
             }
