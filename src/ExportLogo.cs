@@ -3,7 +3,6 @@ using System.Collections;
 using System.DirectoryServices;
 using Oracle.DataAccess.Client;
 using Oracle.DataAccess.Types;
-using System.Drawing;
 
 namespace PhotoADSync
 {
@@ -21,7 +20,6 @@ namespace PhotoADSync
         public ArrayList DbtoLogoList()
         {        
             String dbContent = Properties.Settings.Default.Logo;
-            Logo log = new Logo();
             ArrayList list = new ArrayList();
             try
             {
@@ -41,9 +39,7 @@ namespace PhotoADSync
                     // A row without a photo has nothing to write and is left out.
                     if (oBin.IsNull)
                         continue;
-                    Image img = null;
-                    log = new Logo(OID, Mail, oBin, img);
-                    list.Add(log);
+                    list.Add(new Logo(OID, Mail, oBin, null));
                 }
                 oraDataReader.Close();
                 oraDataReader.Dispose();
