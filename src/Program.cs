@@ -25,10 +25,10 @@ namespace PhotoADSync
                     var ldb = exportlogo.DbtoLogoList();
                     
                     //Logo als Thumbnail abspeichern
-                    Logo log = new Logo();
-                    var logo = log.LogoSaveAsThumbnail(ldb);
+                    Logo logo = new Logo();
+                    bool gespeichert = logo.LogoSaveAsThumbnail(ldb);
                     // Directory sync is skipped entirely if any one thumbnail failed.
-                    if (logo)
+                    if (gespeichert)
                     {                       
                         //Zugriff auf Active Directory und Abgleich der User
                         Vergleich comp = new Vergleich();
